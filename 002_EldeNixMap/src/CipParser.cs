@@ -614,10 +614,10 @@ namespace EldeNix.Map
 						{
 							// These reads keep the stream aligned for the unknown parameter type.
 							// Their values are dropped.
-							LegacyIO.SPJReadString(CipDataFile);
-							LegacyIO.SPJReadString(CipDataFile);
+							LegacyIO.SPJReadShortString(CipDataFile);
+							LegacyIO.SPJReadShortString(CipDataFile);
 							LegacyIO.SPJReadInteger(CipDataFile);
-							LegacyIO.SPJReadString(CipDataFile);
+							LegacyIO.SPJReadShortString(CipDataFile);
 						}
 					}
 				}

@@ -465,9 +465,8 @@ public class TcEncoding
         // For plain text the encoding declared inside Data wins over DstEncoding. With no
         // declaration the result is DstEncoding.
         enc = GetEncodingForString(Data, DstEncoding);
-        // In the .NET Framework, GetEncoding returns a cached instance for a given code page, and
-        // Encoding equality compares code page and fallbacks, so any UTF-8 encoding matches here.
-        if (OmitBOM && enc == System.Text.Encoding.GetEncoding("utf-8"))
+        // Any UTF-8 encoding matches here, whatever its own BOM setting, by its code page.
+        if (OmitBOM && enc.CodePage == System.Text.Encoding.UTF8.CodePage)
         {
             // WriteAllText with no encoding argument writes UTF-8 without a BOM.
             File.WriteAllText(FileName, Data);
