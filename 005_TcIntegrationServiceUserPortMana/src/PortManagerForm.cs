@@ -338,8 +338,9 @@ namespace TcIntegrationServiceUserPortManager
                     }
                     else
                     {
-                        // Non-numeric ports get no reservation check and are only collected for
-                        // the message.
+                        // Non-numeric or empty ports get no reservation check and fail the
+                        // validation.
+                        portsValidated = false;
                         invalidPorts.Add(user.Port);
                     }
                 }
@@ -563,7 +564,7 @@ namespace TcIntegrationServiceUserPortManager
                 if (dlgResult == DialogResult.Yes)
                 {
                     currentUserList.AddRange(newUserList);
-                    var mergedDocument = CreateUserPortXmlDocument();
+                    var mergedDocument = CreateUserPortXmlDocument(newUserList);
                     // InitializeDataGrid rebinds the grid and appends to _integrationServicePorts
                     // and _lstPreviousStates. The baseline at First() is unchanged, so the grid
                     // still counts as modified.
@@ -575,7 +576,7 @@ namespace TcIntegrationServiceUserPortManager
             else
             {
                 currentUserList.AddRange(newUserList);
-                var mergedDocument = CreateUserPortXmlDocument();
+                var mergedDocument = CreateUserPortXmlDocument(newUserList);
                 InitializeDataGrid(mergedDocument);
                 SetMenuItemEnabled(true, false);    
             }
@@ -584,10 +585,10 @@ namespace TcIntegrationServiceUserPortManager
         /// <summary>
         /// This builds the document to save. It starts from the file on disk, drops users deleted
         /// since the last save, overwrites entries whose name matches a grid row, and appends grid
-        /// rows with new names. Matching is by exact user name, so a file entry with no grid row
-        /// and no deletion record is kept.
+        /// rows with new names, then the merged users, if any, as they are. Matching is by exact
+        /// user name, so a file entry with no grid row and no deletion record is kept.
         /// </summary>
-        private XmlDocument CreateUserPortXmlDocument()
+        private XmlDocument CreateUserPortXmlDocument(List<User> mergedUsers = null)
         {
             var userPortDoc = new XmlDocument();
             userPortDoc.Load(_sUserPortsFilePath);
@@ -635,6 +636,7 @@ namespace TcIntegrationServiceUserPortManager
                     currentUserList.Add(userPort);
                 }
             }
+            if (mergedUsers != null) currentUserList.AddRange(mergedUsers);
 
             var newXmlDoc = new XmlDocument();
             var newInfoNode = newXmlDoc.CreateNode(XmlNodeType.Element, XML_NODE_USERINFORMATION_PARENT, string.Empty);
@@ -741,6 +743,8 @@ namespace TcIntegrationServiceUserPortManager
                     {
                         e.Cancel = true;
                     }
+                    // A renamed user's old entry leaves the file on the next save, as a deleted one does.
+                    else if (!isPortColumn && dgCell.Value != null && !dgCell.Value.ToString().Equals(e.FormattedValue.ToString())) _deletedUsers.Add(dgCell.Value.ToString());
                 }
             }
         }
@@ -748,8 +752,14 @@ namespace TcIntegrationServiceUserPortManager
         private void dgUserPorts_CellValueChanged(object sender, EventArgs e)
         {
             // Committing the edit makes the bound DataTable hold the new value before the snapshot
-            // is taken.
+            // is taken. Mono's EndEdit validates the cell again and raises CellValueChanged again
+            // while it commits, which would call this handler without end, so both handlers are
+            // detached for the call.
+            dgUserPorts.CellValidating -= dgUserPorts_CellValidating;
+            dgUserPorts.CellValueChanged -= dgUserPorts_CellValueChanged;
             dgUserPorts.EndEdit();
+            dgUserPorts.CellValueChanged += dgUserPorts_CellValueChanged;
+            dgUserPorts.CellValidating += dgUserPorts_CellValidating;
             UpdateMenuItemEnabling(false);
         }
 
@@ -865,7 +875,9 @@ namespace TcIntegrationServiceUserPortManager
                     // The name is recorded before removal so CreateUserPortXmlDocument drops this
                     // user from the file on the next save.
                     _deletedUsers.Add(dgUserPorts.Rows[row].Cells[DT_COLUMN_USER_NAME].Value.ToString());
-                    dgUserPorts.Rows.RemoveAt(row);
+                    // The row is removed from the bound list, as .NET's Rows.RemoveAt does; Mono's
+                    // removes only the grid row and leaves it in the DataTable.
+                    ((BindingSource)dgUserPorts.DataSource).RemoveAt(row);
                 }
                 catch (Exception invalidDeleteEx)
                 {
