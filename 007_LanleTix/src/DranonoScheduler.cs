@@ -951,9 +951,9 @@ namespace LanleTix
 			}
 
 			// A null response, for example after a synchronous exception, always counts as not
-			// successful, so only the attempt limit can finish it.
-			scheduledEvent.Finished = (response != null && response.WcfStatus == WcfStatus.Success &&
-								finalizeResponse != null && finalizeResponse.WcfStatus == WcfStatus.Success) ||
+			// successful, so only the attempt limit can finish it. A failed finalize request alone
+			// does not run the whole job again.
+			scheduledEvent.Finished = (response != null && response.WcfStatus == WcfStatus.Success) ||
 								(scheduledEvent.Attempts >= EVENT_MAX_ATTEMPTS)
 								? true
 								: false;
@@ -1469,6 +1469,9 @@ namespace LanleTix
 				// callback must echo both values exactly.
 				e = _schEvents[t];
 			}
+			// A late callback for an event already finalized (after its timeout) is not finalized again.
+			if (e.Finished)
+				return;
 
 			DranonoIntSvcLog.LogMessage(string.Format("Inside Local Scheduler PostProcessCommand, EventTypeId={0}, RequestSequenceID={1}, EventPhase={2}", 
 				e.EventTypeId,

@@ -154,7 +154,7 @@ namespace LanleTix
                     // phase.
                     if (eventArgs.ImportProcessingMode == ImportProcessingMode.BatchProcessingLocal)
                     {
-                        lcEvt.ParametersAsString = frameworkConfig;
+                        lcEvt.ParametersAsString = ocfg;
                     }
                     comboAsyncEventList.Add(lcEvt);
 

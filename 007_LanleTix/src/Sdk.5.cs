@@ -253,7 +253,7 @@ namespace LanleTix
                         // written without one.
                         if (exportCompany.DefaultEncoding == 0)
                         {
-                            exportEncoding = TcEncoding.GetEncoding(TcEncoding.EncodingType.Utf8);
+                            exportEncoding = TcEncoding.GetEncoding(TcEncoding.EncodingType.utf_8);
                             bSavingWithBOM = true;
                         }
                         else
@@ -302,7 +302,7 @@ namespace LanleTix
                         }
 
                         //Save main data to network export folder
-                        TcEncoding.SaveWithEncoding(filePath, row.MainData, exportEncoding, bSavingWithBOM);
+                        TcEncoding.SaveWithEncoding(filePath, row.MainData, exportEncoding, !bSavingWithBOM);
 
                         if (!string.IsNullOrEmpty(row.DetailData))
                         {
@@ -312,7 +312,7 @@ namespace LanleTix
                             // before the extension. For example, "a\\x.csv" becomes
                             // "a\\x_detail.csv".
                             filePath = $"{filePath.Substring(0, iFilePathPosition)}_detail.{row.ExportFileExt}";
-                            TcEncoding.SaveWithEncoding(filePath, row.DetailData, exportEncoding, bSavingWithBOM);
+                            TcEncoding.SaveWithEncoding(filePath, row.DetailData, exportEncoding, !bSavingWithBOM);
                         }
                     }
                     //Remove the row
@@ -376,7 +376,7 @@ namespace LanleTix
                     txnExportStatusUpdate.RequestUser = (string)response.ResponseParameters["RequestUser"];
 
                     // add requestID to a list of updates that need to be done so we can notify when we have finished. null value denotes update in progress
-                    TcIntegrationService.TxnExportStatusUpdates.Add((int)txnExportStatusUpdate.RequestID, null);
+                    TcIntegrationService.TxnExportStatusUpdates.Add((Guid)txnExportStatusUpdate.RequestID, null);
                 }
 
                 pluginResponse = ProcessRequest(txnExportStatusUpdate, true);
@@ -386,9 +386,9 @@ namespace LanleTix
                 {
                     // This polls every half second until another thread stores the finished
                     // response, then removes the entry, which ends the loop. There is no timeout.
-                    while (TcIntegrationService.TxnExportStatusUpdates.ContainsKey((int)txnExportStatusUpdate.RequestID))
+                    while (TcIntegrationService.TxnExportStatusUpdates.ContainsKey((Guid)txnExportStatusUpdate.RequestID))
                     {
-                        pluginResponse = TcIntegrationService.TxnExportStatusUpdates[(int)txnExportStatusUpdate.RequestID];
+                        pluginResponse = TcIntegrationService.TxnExportStatusUpdates[(Guid)txnExportStatusUpdate.RequestID];
 
                         if (pluginResponse is null)
                         {
@@ -396,8 +396,8 @@ namespace LanleTix
                         }
                         else
                         {
-                            DranonoIntSvcLog.LogMessage($"TxnExportStatusUpdate for RequestID {txnExportStatusUpdate.RequestID} has completed." + DranonoIntSvcLog.ProcessInformation, EventLogEntryType.Information, 64117, append: true);
-                            TcIntegrationService.TxnExportStatusUpdates.Remove((int)txnExportStatusUpdate.RequestID);
+                            DranonoIntSvcLog.LogMessage($"TxnExportStatusUpdate for RequestID {txnExportStatusUpdate.RequestID} has completed." + DranonoIntSvcLog.ProcessInformation, EventLogEntryType.Information, 64117, bForceLogging: true);
+                            TcIntegrationService.TxnExportStatusUpdates.Remove((Guid)txnExportStatusUpdate.RequestID);
                         }
                     }
                 }
@@ -518,13 +518,13 @@ namespace LanleTix
 
 
         /// <summary>
-        /// Reads the count from the first character only. A count of 10 or more is read as its
-        /// first digit, and a message that does not start with a digit throws.
+        /// Reads the count from the leading digits. A message that does not start with a digit
+        /// throws.
         /// </summary>
         private static int GetSuccessOrFailureCountFromString(string sMessageData)
         {
-            // The first character should always indicate the integer value for the (Success/Failed) statuses
-            return Convert.ToInt32(sMessageData.Substring(0, 1));
+            // The leading digits should always indicate the integer value for the (Success/Failed) statuses
+            return Convert.ToInt32(new string(sMessageData.TakeWhile(char.IsDigit).ToArray()));
         }
 
         private static void IncrementSuccessOrFailureCounts(List<StatusData> currentStatuses, StatusData responseStatus, string sSuccessOrWarningMessage)

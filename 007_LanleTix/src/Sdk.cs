@@ -56,7 +56,7 @@ namespace LanleTix
         #region Members
 
         /// <summary> Event delegate for Async Event Status</summary>
-        public delegate void AsyncEventStatusUpdate(TxnEventArgs e);
+        public delegate void AsyncEventStatusUpdate(object sender, AsyncEventStatusArgs e);
         /// <summary>
         /// Public event for Asynchronous event status 
         /// </summary>

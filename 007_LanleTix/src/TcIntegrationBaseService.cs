@@ -159,9 +159,9 @@ namespace LanleTix
                 // keeps its own hub registration.
                 string serviceContractType = (this is ITcIntegrationJsonService) ? "Json" : "Wcf";
                 // Example key: host "SERVER" on machine "PC01", port "8080", WCF contract gives
-                // "SERVER~PC01~8080~Wcf". The host is upper-cased so addresses that differ only in
-                // case share one connection.
-                string _signalRKey = string.Format("{0}~{1}~{2}~{3}",
+                // "PC01~8080~Wcf~SERVER", the EventDetails.SignalRKey of its async events. The host is
+                // upper-cased so addresses that differ only in case share one connection.
+                string _signalRKey = string.Format("{1}~{2}~{3}~{0}",
                                                    uri.Host.ToUpper(),
                                                    Environment.MachineName,
                                                    BasePort,
@@ -595,8 +595,8 @@ namespace LanleTix
 
             // The pre-process command only retrieves the queued request and logs it. It does not
             // run the request.
-            response = remoteDorveRixServiceClient.GetAsyncRequest(CustProfileId, RequestID, RequestSequenceID);
-            DranonoIntSvcLog.LogRequest(response);
+            Request request = remoteDorveRixServiceClient.GetAsyncRequest(CustProfileId, RequestID, RequestSequenceID, "");
+            DranonoIntSvcLog.LogRequest(request);
 
         }
         

@@ -552,6 +552,16 @@ namespace LanleTix
 				bool _bSaveCredentials = false;
 
 				DranonoIntegrationService.GetConnectionInfo(Connection.ServiceConnection, out _sCustProfileId, out _sUserName, out _sPassword, out _bSaveCredentials);
+				// The stored password is kept encrypted; it is decrypted here so it is encrypted only once when sent.
+				try { _sPassword = EncryptDecrypt.Decrypt(_sPassword); } catch (Exception) { _sPassword = string.Empty; }
+				// Saved credentials sign the connection in, so ConnectionAuthenticated saves them again and the retries use them.
+				if (_bSaveCredentials)
+				{
+					Connection.CustProfileId = _sCustProfileId;
+					Connection.UserName = _sUserName;
+					Connection.Password = _sPassword;
+					Connection.SaveCredentials = _bSaveCredentials;
+				}
 
 				if (TcIntegrationConfiguration.DebugEnvInfo)
 				{
@@ -674,9 +684,8 @@ namespace LanleTix
 
 			if (Connection.SaveCredentials)
 			{
-				// _sSavedCredentials is always empty at this point, so only an encrypted empty
-				// string is stored.
-				_sSavedCredentials = EncryptDecrypt.Encrypt(_sSavedCredentials);
+				// The password signed in with is stored encrypted.
+				_sSavedCredentials = EncryptDecrypt.Encrypt(Connection.Password);
 			}
 
 			DranonoIntegrationService.SetConnectionInfo(Connection.ServiceConnection, Connection.CustProfileId, Connection.UserName, _sSavedCredentials, Connection.SaveCredentials);

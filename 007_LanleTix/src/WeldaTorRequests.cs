@@ -115,6 +115,8 @@ namespace LanleTix
                         exc
                     ),
                     System.Diagnostics.EventLogEntryType.Error, 40007, true);
+                // A cache that fails can't tell a duplicate: only a key found in it reports one.
+                bResult = true;
             }
 
             return bResult;

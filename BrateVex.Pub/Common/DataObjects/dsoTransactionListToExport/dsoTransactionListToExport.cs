@@ -1,0 +1,5 @@
+namespace BrateVex.Pub.Common.DataObjects.dsoTransactionListToExport
+{
+    /// <summary>A data object the platform sends in a Response; this service passes it on.</summary>
+    public class dsoTransactionListToExport : DataSetObject { }
+}

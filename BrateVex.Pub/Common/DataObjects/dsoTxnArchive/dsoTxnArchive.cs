@@ -1,0 +1,5 @@
+namespace BrateVex.Pub.Common.DataObjects.dsoTxnArchive
+{
+    /// <summary>A data object the platform sends in a Response; this service passes it on.</summary>
+    public class dsoTxnArchive : DataSetObject { }
+}

@@ -1,0 +1,111 @@
+namespace BrateVex.Pub.Common.EnumSdkServices
+{
+	// A namespace, like EnumPublic: "global using EnumSdkServices = BrateVex.Pub.Common.EnumSdkServices;"
+	// in the consuming project lets EnumSdkServices.SdkInterfaces.X resolve too.
+
+	/// <summary>
+	/// The interface (job) a request asks for. The scheduler sets its own names for the jobs the
+	/// local service dispatches under other names; those are joined to one value (e.g.
+	/// ImportService = Import). The export status update is sent as TxnFormatConfigUpdate and
+	/// awaited as TransactionExport.
+	/// </summary>
+	public enum SdkInterfaces
+	{
+		UNDEFINED = 0,
+		// local service (TcIntegrationBaseService)
+		Transaction,
+		TransactionImport,
+		TransactionExport,
+		ProcessFrameworkImport,
+		Export,
+		ShipExport,
+		Import,
+		FulfillmentAsnImport,
+		GetItems,
+		GetAddresses,
+		GetPartnerNames,
+		LabelExport,
+		SendTransactions,
+		SchedulerRequest,
+		GetSchedulerEvents,
+		GetSchedulerTriggers,
+		GetEventDetails,
+		GetSchedules,
+		GetSchedule,
+		InsertSchedule,
+		UpdateSchedule,
+		GetLaneGroups,
+		ShipmentRegistration,
+		GetDownloadData,
+		OpenScheduler,
+		TestConn,
+		OpenApplication,
+		KeepAlive,
+		FrameworkImportAsyncEvent,
+		AsyncFulfillmentExport,
+		// cloud path (TcIntegrationService)
+		FrameWorkTxnList,
+		FrameWorkTxnListAchieve,
+		FrameWorkTxnPayloadAchieve,
+		SDK_FRAMEWORKTRANS,
+		frameworkImport,
+		WSImport,
+		FrameWorkItemList,
+		FrameWorkAddressList,
+		FrameWorkPartnerList,
+		TxnsSend,
+		SchedulerThresholdAdd,
+		SchedulerThresholdDelete,
+		SchedulerThresholdUpdate,
+		SchedulerThresholdCopy,
+		SchedulerThresholdRefresh,
+		SchedulerUpdate,
+		SchedulerAdd,
+		SchedulerDelete,
+		SchedulerCopy,
+		IntegrationSequencerRpt,
+		SDK_SYSACTIVITY,
+		About,
+		SDK_FRAMEWORK_CONNECTION,
+		FrameworkAsyncImport,
+		FulfillmentExport,
+		// requests the Sdk sends to the cloud
+		AddressSync,
+		ItemSync,
+		PartnerSync,
+		SdkTxnFormatMapper,
+		DataGetDataScheduler,
+		Dranono,
+		FRAMEWORK_VALIDATE_OUTBOUND_TRANSACTIONS_REQUEST,
+		ARCHIVE_MGR,
+		CONNECTOR_READINBOUND,
+		FRAMEWORK_COMPOSITE,
+		IMPORT_FRAMEWORK,
+		TxnFormatConfiguration,
+		TxnEvents,
+		TransactionList,
+		Scheduler,
+		EnterpriseFramework,
+		EdiPartner,
+		PartnerCounters,
+		LogStatusMessage, // a status message for the platform activity log (Sdk.LogStatusMessage)
+		TxnFormatConfigUpdate = TransactionExport,
+		// scheduler (DranonoScheduler) names of the local service's jobs
+		SchedulerService = SchedulerRequest,
+		SchedulerFinalizeService = SchedulerRequest,
+		SessionService = SchedulerRequest,
+		TxnDocumentService = SendTransactions,
+		TxnFrameworkService = FrameworkImportAsyncEvent,
+		ImportService = Import,
+		ShipImportService = FulfillmentAsnImport,
+		ExportService = Export,
+		ShipExportService = ShipExport,
+		ReportService = ShipmentRegistration,
+		SaasExportService = AsyncFulfillmentExport,
+		SysActivityService = GetDownloadData,
+		// Sdk.GetFrameworkTransactionList's names of the local transaction list requests (plain, filtered by a saved search, saved result)
+		SdkTcFrameworkTxnList = Transaction,
+		SdkTcFrameworkTxnListFilter = TransactionImport,
+		SdkTcFrameworkTxnListResult = TransactionExport,
+	}
+}
