@@ -153,7 +153,7 @@ namespace BrateVex.Platform.FormatMapper
 
 		/// <summary>
 		/// Writes the transactions of the export document into the accounting system: each gets its
-		/// partner's configuration, the next document number, price checks against the item list
+		/// partner's configuration, the next document number when it has none, price checks against the item list
 		/// (logged as activity), and its configuration is updated with the last document number.
 		/// </summary>
 		public XmlNode ExportTransactions(XmlDocument exportData)
@@ -173,11 +173,16 @@ namespace BrateVex.Platform.FormatMapper
 				string config = Ask(OnRequestTransactionConfiguration, this, TxnConfigRequest(txn, type));
 				XElement parms = ParseOrNull(config);
 
-				IntegrationConfigurationEventArgs numberArgs = new IntegrationConfigurationEventArgs();
-				numberArgs.PartnerLevelSettings = parms != null && (string)parms.Attribute("PartnerLevelSettings") == "true";
-				numberArgs.NextDocumentControl = type;
-				OnRequestNextDocumentNumber?.Invoke(this, numberArgs);
-				string number = numberArgs.NextDocumentNumber;
+				// A document without its own number gets the platform's next one (else the file's next).
+				string number = AccountingFolder.Field(txn, "TransactionID");
+				if (string.IsNullOrEmpty(number))
+				{
+					IntegrationConfigurationEventArgs numberArgs = new IntegrationConfigurationEventArgs();
+					numberArgs.PartnerLevelSettings = parms != null && (string)parms.Attribute("PartnerLevelSettings") == "true";
+					numberArgs.NextDocumentControl = type;
+					OnRequestNextDocumentNumber?.Invoke(this, numberArgs);
+					number = numberArgs.NextDocumentNumber;
+				}
 				if (string.IsNullOrEmpty(number))
 					number = NextNumber(existing.Concat(written), type);
 

@@ -3,6 +3,7 @@
 // and pushes ProcessIntegrationRequest, PreProcessCommand and PostProcessCommand to them.
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using EldeNix.Utils;
 using Newtonsoft.Json.Linq;
 
@@ -72,11 +73,14 @@ namespace DorveRixStandIn
             c.Authenticated = true;
             c.Push(Name, "ConnectionAuthenticated", c.MachineName, custProfileId, _store.DefaultApplicationUrl);
 
-            // Requests queued while nobody of the profile was signed in.
-            foreach (var p in _store.Pending().Where(p => p.Item1.ToString() == custProfileId))
+            // Requests queued while nobody of the profile was signed in, once the service has taken in its sign-in.
+            Task.Delay(1000).ContinueWith(_ =>
             {
-                c.Push(Name, "ProcessIntegrationRequest", p.Item1, p.Item2);
-            }
+                foreach (var p in _store.Pending().Where(p => p.Item1.ToString() == custProfileId))
+                {
+                    c.Push(Name, "ProcessIntegrationRequest", p.Item1, p.Item2);
+                }
+            });
             return null;
         }
 

@@ -38,6 +38,7 @@ namespace DranonoIntSvcs.Tests
         public readonly string ServiceAddress;
         private readonly Process _standIn;
         private readonly object _signInLock = new object();
+        private readonly string _oldAccounting;
         public SignalRConnection Connection { get; private set; }
         public bool DialogAnswered { get; private set; }
 
@@ -50,6 +51,7 @@ namespace DranonoIntSvcs.Tests
                 new XElement("Partner", new XElement("PartnerName", "ACME")),
                 new XElement("Partner", new XElement("PartnerName", "BOLT")),
                 new XElement("Partner", new XElement("PartnerName", "CORE"))).Save(Path.Combine(accounting, "Partners.xml"));
+            _oldAccounting = Environment.GetEnvironmentVariable("AccountingDataPath");
             Environment.SetEnvironmentVariable("AccountingDataPath", accounting);
             Environment.SetEnvironmentVariable("DranonoIntSvcsTransportConnectionMode", "LONGPOLLING");
 
@@ -173,6 +175,7 @@ namespace DranonoIntSvcs.Tests
         {
             try { Connection?.Connection.Stop(); } catch (Exception) { }
             try { _standIn.Kill(); } catch (Exception) { }
+            Environment.SetEnvironmentVariable("AccountingDataPath", _oldAccounting);
             try { Directory.Delete(Root, true); } catch (Exception) { }
         }
     }
