@@ -91,6 +91,7 @@ namespace DorveRixStandIn
             final.ResponseParameters["CloudIntegrationRequest"] = e.CloudIntegrationRequest;
             final.ResponseParameters["CloudOnlyIntegrationRequest"] = e.CloudOnlyIntegrationRequest;
             final.ResponseParameters["EventName"] = e.AsyncEventName;
+            if (e is BrateVex.Pub.Common.Events.TxnEventArgs txn) final.ResponseParameters["FolderID"] = txn.FolderID;
             if (_store.AsyncRequest(id, seq) == null) _store.SaveAsyncRequest(id, seq, request);
             _store.SaveAsyncResponse(id, seq, final);
             _store.AsyncLog(id, seq, "Status Processing");
