@@ -511,9 +511,15 @@ namespace LanleTix
 
         #region Helpers
 
+        private static readonly char[] Digits = "0123456789".ToCharArray();
+
+        /// <summary>
+        /// Messages match on their text after any leading count, so a batch's count message matches
+        /// the running total of the same kind.
+        /// </summary>
         private static bool StatusExists(IEnumerable<StatusData> currentStatuses, StatusData responseStatus)
         {
-            return currentStatuses.Any(status => status.MessageData.Equals(responseStatus.MessageData) && status.MessageType == responseStatus.MessageType);
+            return currentStatuses.Any(status => status.MessageData.TrimStart(Digits).Equals(responseStatus.MessageData.TrimStart(Digits)) && status.MessageType == responseStatus.MessageType);
         }
 
 
@@ -532,8 +538,8 @@ namespace LanleTix
             var sMsgValue = GetSuccessOrFailureCountFromString(responseStatus.MessageData);
 
             // First throws when no current message contains the marker. It is reached only after
-            // StatusExists matched an exact message, and that message holds the marker, so a match
-            // is guaranteed.
+            // StatusExists matched a message that, but for its count, is the same, and that message
+            // holds the marker, so a match is guaranteed.
             var sCurrentSuccessOrWarning = currentStatuses.First(x => x.MessageData.Contains(sSuccessOrWarningMessage)).MessageData;
             var iCurrentNumber = GetSuccessOrFailureCountFromString(sCurrentSuccessOrWarning);
 
@@ -546,9 +552,9 @@ namespace LanleTix
         }
 
         /// <summary>
-        /// Merges batch statuses. A new message is appended. An exact duplicate Information or
-        /// Warning message that carries one of the two count phrases is folded into the existing
-        /// count instead of being added again. Other duplicates are dropped.
+        /// Merges batch statuses. A new message is appended. An Information or Warning message that
+        /// carries one of the two count phrases and matches an existing one but for its count is
+        /// folded into the existing count instead of being added again. Other duplicates are dropped.
         /// </summary>
         private static void AddBatchImportResponseStatusMessages(List<StatusData> statusMessages, IEnumerable<StatusData> responseStatusMessages)
         {

@@ -12,8 +12,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using BrateVex.Pub.Common.DataObjects;
+using BrateVex.Pub.Common.DataObjects.dsoExportData;
 using BrateVex.Pub.Common.DataObjects.dsoFrameworkPartners;
 using BrateVex.Pub.Common.DataObjects.dsoFrameworkPlugIns;
+using BrateVex.Pub.Common.DataObjects.dsoTransactionList;
 using BrateVex.Pub.Common.EnumSdkServices;
 using BrateVex.Pub.Common.Events;
 using BrateVex.Pub.Common.Wcf;
@@ -259,12 +262,25 @@ namespace DranonoIntSvcs.Tests
         }
 
         [Fact]
-        public void AsyncRequestIsFinishedOnPostProcessCommand()
+        public void AsyncExportIsPostProcessedOnPostProcessCommand()
         {
             _f.SignIn();
-            Guid id = RunAsync();
+            string exportDir = Path.Combine(_f.Root, "export");
+            var companies = new dsoTransactionList();
+            companies.BspCompanys.Add(new droBspCompanys { BspCompanyID = 1, CompanyName = "North", BSPName = "Books", FlatFileFormats = 1, ExportFileNetworkPath = exportDir });
+            var export = new dsoExportData();
+            export.ExportData.Add(new droExportData { FileGuid = "F1", BspCompanyID = 1, MainData = "H;1", ExportFileName = "orders", ExportFileExt = "csv" });
+            foreach (var kept in new[] { Tuple.Create("TxnFormatConfiguration", (DataSetObject)companies), Tuple.Create("Export", (DataSetObject)export),
+                Tuple.Create("TxnFormatConfigUpdate", (DataSetObject)null), Tuple.Create("TxnEvents", (DataSetObject)null) })
+            {
+                var response = new Response { WcfStatus = WcfStatus.Success };
+                response.UserControl1.ControlData = kept.Item2;
+                Store.Write(Path.Combine(_f.Data, "events", kept.Item1 + ".xml"), response);
+            }
+            Guid id = RunAsync(new TxnEventArgs { SdkInterface = SdkInterfaces.Export, IsAsyncEvent = true, AsyncEventName = "Export", FolderID = 4, TxnCount = 1 });
             Assert.Contains(_f.Calls("push"), l => l.Contains("PostProcessCommand 1 " + id));
             Assert.Single(_f.Calls("CompleteAsyncEvent 1 " + id + " 1 Completed"));
+            Assert.Equal("H;1", File.ReadAllText(Path.Combine(exportDir, "orders.csv")));
         }
 
         [Fact]
@@ -284,12 +300,12 @@ namespace DranonoIntSvcs.Tests
             }
         }
 
-        /// <summary>Queues an async send; returns its id once the event is complete in the stand-in.</summary>
-        private Guid RunAsync()
+        /// <summary>Queues an async send (or the event given); returns its id once the event is complete in the stand-in.</summary>
+        private Guid RunAsync(TxnEventArgs e = null)
         {
             int before = _f.Calls("CompleteAsyncEvent").Length;
             int started = _f.Calls("SetIntegrationResponse").Length;
-            _f.Drop(CloudFixture.NewRequest(new TxnEventArgs { SdkInterface = SdkInterfaces.TxnsSend, IsAsyncEvent = true, AsyncEventName = "Send" }));
+            _f.Drop(CloudFixture.NewRequest(e ?? new TxnEventArgs { SdkInterface = SdkInterfaces.TxnsSend, IsAsyncEvent = true, AsyncEventName = "Send" }));
             CloudFixture.WaitFor(() => _f.Calls("CompleteAsyncEvent").Length > before, "the async event to complete");
             string[] answered = _f.Calls("SetIntegrationResponse").Skip(started).First().Split(' ');
             Response startedResponse = Store.Read<Response>(Path.Combine(_f.Data, "responses", answered[1] + "_" + answered[2] + ".xml"));

@@ -335,20 +335,20 @@ namespace DranonoIntSvcs.Tests
 			string inDir = Path.Combine(_f.Root, "in");
 			Directory.CreateDirectory(inDir);
 			foreach (string name in new[] { "a.txt", "b.txt" })
-				File.WriteAllLines(Path.Combine(inDir, name), Enumerable.Range(1, 12).Select(i => name + ";" + i));
-			_f.Keep(SdkInterfaces.TransactionList, _f.Companies(c => { c.ImportFileSelection = 1; c.ImportFileLocalPath = inDir; }));
-			_f.Keep(SdkInterfaces.Import, new dsoImportData(), null, "12 transaction(s) successfully imported.");
+				File.WriteAllLines(Path.Combine(inDir, name), Enumerable.Range(1, 10).Select(i => name + ";" + i), name == "b.txt" ? System.Text.Encoding.Unicode : System.Text.Encoding.UTF8);
+			_f.Keep(SdkInterfaces.TransactionList, _f.Companies(c => { c.ImportFileSelection = 1; c.ImportFileLocalPath = inDir; c.ImportFlatFileBatchingEnabled = true; c.ImportFlatFileBatchSize = 5; }));
+			_f.Keep(SdkInterfaces.Import, new dsoImportData(), null, "5 transaction(s) successfully imported.");
 			_f.Keep(SdkInterfaces.TxnEvents, null);
 			_f.Received();
 
 			Response response = _f.Send(new TxnEventArgs { SdkInterface = SdkInterfaces.Import, BspCompanyID = 1, FolderID = 3 });
 
-			Assert.Equal("24 transaction(s) successfully imported.", response.ResponseStatus.First().MessageData);
+			Assert.Equal("20 transaction(s) successfully imported.", response.ResponseStatus.Single(m => m.MessageData.Contains("imported")).MessageData);
 			Assert.Empty(Directory.GetFiles(inDir));
 			Assert.Equal(2, Directory.GetFiles(inDir + "_Archive").Length);
 			var sent = _f.Received().Where(r => r.EventData.SdkInterface == SdkInterfaces.Import).Select(r => (TxnEventArgs)r.EventData).ToList();
-			Assert.Equal(new[] { "a.txt", "b.txt" }, sent.Select(e => e.FileName).OrderBy(n => n).ToArray());
-			Assert.Contains("a.txt;12", sent.Single(e => e.FileName == "a.txt").FileData);
+			Assert.Equal(new[] { "a.txt", "a.txt", "b.txt", "b.txt" }, sent.Select(e => e.FileName).OrderBy(n => n).ToArray());
+			Assert.Contains("a.txt;10", sent.Last(e => e.FileName == "a.txt").FileData);
 		}
 
 		[Fact]
