@@ -65,6 +65,8 @@ namespace LanleTix
         public int AuthenticationCount { get; set; }
         public bool SaveCredentials { get; set; }
         public bool SleepBeforeConnect { get; set; }
+        /// <summary>Set when the program stops the connection for good: its Closed event starts no new one.</summary>
+        public bool Stopped { get; set; }
 
         /// <summary>
         /// Joins the connection id and the upper-cased host with "~". For example, id "abc" on host

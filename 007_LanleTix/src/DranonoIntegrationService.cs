@@ -281,6 +281,7 @@ namespace LanleTix
             {
                 try
                 {
+                    _cloudConnection.Stopped = true;
                     _cloudConnection.Connection.Stop();
                 }
                 catch (Exception e)

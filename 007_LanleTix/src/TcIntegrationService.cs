@@ -585,8 +585,9 @@ namespace LanleTix
 				+ DranonoIntSvcLog.ProcessInformation, EventLogEntryType.Information, 26001, true);
 
 			// The restart runs on another task because SignalRConnectionStart can sleep for up to
-			// 60 s.
-			Task.Run(() => SignalRConnectionStart(_snrConnection));
+			// 60 s. A connection the program stopped for good is not restarted.
+			if (!_snrConnection.Stopped)
+				Task.Run(() => SignalRConnectionStart(_snrConnection));
 		}
 
 		private void SignalRConnectionStart(SignalRConnection _snrConnection)
