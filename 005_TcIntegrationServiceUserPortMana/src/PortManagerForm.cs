@@ -98,6 +98,10 @@ namespace TcIntegrationServiceUserPortManager
             _integrationServicePorts = new List<string>();
 
             InitializeComponent();
+            // Mono's grid adds an empty row to the bound table once the current cell lands on its new
+            // row (as after deleting the last row, or Enter on it), and that row is then saved; no
+            // user can be added there under Mono anyway, so under Mono the grid has no new row.
+            dgUserPorts.AllowUserToAddRows = Type.GetType("Mono.Runtime") == null;
             // Save and Undo stay disabled until the grid differs from the loaded data.
             SetMenuItemEnabled(false, false);
 

@@ -222,6 +222,45 @@ namespace PortManager.Tests
         }
 
         [Fact]
+        public void The_last_row_deleted_leaves_the_file()
+        {
+            Run(() =>
+            {
+                _grid.CurrentCell = _grid.Rows[2].Cells["Port"];
+                Click("miDelete_Click");
+                Click("miSave_Click");
+                Assert.Equal(new[] { "root:50000:False:True", "daemon:50002:True:False" }, SavedUsers());
+            });
+        }
+
+        [Fact]
+        public void The_last_rows_port_entered_is_saved_with_no_empty_row()
+        {
+            Run(() =>
+            {
+                _grid.CurrentCell = _grid.Rows[2].Cells["Port"];
+                _grid.BeginEdit(true);
+                _grid.EditingControl.Text = "50010";
+                typeof(DataGridView).GetMethod("ProcessEnterKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_grid, new object[] { Keys.Enter });
+                Assert.Equal(3, Grid().Length);
+                Click("miSave_Click");
+                Assert.Equal(new[] { "root:50000:False:True", "daemon:50002:True:False", "nobody:50010:False:True" }, SavedUsers());
+            });
+        }
+
+        [Fact]
+        public void Undo_after_deleting_the_last_row_restores_it()
+        {
+            Run(() =>
+            {
+                _grid.CurrentCell = _grid.Rows[2].Cells["Port"];
+                Click("miDelete_Click");
+                Click("miUndo_Click");
+                Assert.Equal(new[] { "root:50000:False:True", "daemon:50002:True:False", "nobody:29292:False:True" }, Grid());
+            });
+        }
+
+        [Fact]
         public void Merge_adds_the_legacy_users_to_what_is_saved()
         {
             Run(() =>
