@@ -11,7 +11,8 @@ namespace TcIntegrationServiceUserPortManager
 
             this.lblMessage.AutoSize = true;
             // The 300-pixel width cap makes the auto-sized label wrap long messages, and a height
-            // of 0 leaves the height unbounded.
+            // of 0 leaves the height unbounded. Mono's auto-sized label does not wrap, so ShowDialog
+            // sizes it to the message wrapped within this cap.
             this.lblMessage.MaximumSize = new Size(300, 0);
             this.Load += new System.EventHandler(this.CustomMessageBox_Load);
         }
@@ -20,6 +21,8 @@ namespace TcIntegrationServiceUserPortManager
         {
             this.pbWarning.Image = SystemIcons.Warning.ToBitmap();
             this.lblMessage.Text = sMessage;
+            this.lblMessage.AutoSize = false;
+            this.lblMessage.Size = this.lblMessage.GetPreferredSize(this.lblMessage.MaximumSize);
             this.Text = sCaption;
 
             this.btnOk.DialogResult = DialogResult.OK;
