@@ -255,6 +255,7 @@ namespace PortManager.Tests
             {
                 _grid.CurrentCell = _grid.Rows[2].Cells["Port"];
                 Click("miDelete_Click");
+                Assert.Equal(2, Grid().Length);
                 Click("miUndo_Click");
                 Assert.Equal(new[] { "root:50000:False:True", "daemon:50002:True:False", "nobody:29292:False:True" }, Grid());
             });
