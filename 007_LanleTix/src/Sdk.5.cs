@@ -511,15 +511,13 @@ namespace LanleTix
 
         #region Helpers
 
-        private static readonly char[] Digits = "0123456789".ToCharArray();
-
         /// <summary>
         /// Messages match on their text after any leading count, so a batch's count message matches
         /// the running total of the same kind.
         /// </summary>
         private static bool StatusExists(IEnumerable<StatusData> currentStatuses, StatusData responseStatus)
         {
-            return currentStatuses.Any(status => status.MessageData.TrimStart(Digits).Equals(responseStatus.MessageData.TrimStart(Digits)) && status.MessageType == responseStatus.MessageType);
+            return currentStatuses.Any(status => status.MessageData.SkipWhile(char.IsDigit).SequenceEqual(responseStatus.MessageData.SkipWhile(char.IsDigit)) && status.MessageType == responseStatus.MessageType);
         }
 
 
