@@ -270,13 +270,16 @@ namespace DranonoIntSvcs.Tests
             companies.BspCompanys.Add(new droBspCompanys { BspCompanyID = 1, CompanyName = "North", BSPName = "Books", FlatFileFormats = 1, ExportFileNetworkPath = exportDir });
             var export = new dsoExportData();
             export.ExportData.Add(new droExportData { FileGuid = "F1", BspCompanyID = 1, MainData = "H;1", ExportFileName = "orders", ExportFileExt = "csv" });
-            foreach (var kept in new[] { Tuple.Create("TxnFormatConfiguration", (DataSetObject)companies), Tuple.Create("Export", (DataSetObject)export),
-                Tuple.Create("TxnFormatConfigUpdate", (DataSetObject)null), Tuple.Create("TxnEvents", (DataSetObject)null) })
+            void Keep(string sdkInterface, DataSetObject data)
             {
                 var response = new Response { WcfStatus = WcfStatus.Success };
-                response.UserControl1.ControlData = kept.Item2;
-                Store.Write(Path.Combine(_f.Data, "events", kept.Item1 + ".xml"), response);
+                response.UserControl1.ControlData = data;
+                Store.Write(Path.Combine(_f.Data, "events", sdkInterface + ".xml"), response);
             }
+            Keep("TxnFormatConfiguration", companies);
+            Keep("Export", export);
+            Keep("TxnFormatConfigUpdate", null);
+            Keep("TxnEvents", null);
             Guid id = RunAsync(new TxnEventArgs { SdkInterface = SdkInterfaces.Export, IsAsyncEvent = true, AsyncEventName = "Export", FolderID = 4, TxnCount = 1 });
             Assert.Contains(_f.Calls("push"), l => l.Contains("PostProcessCommand 1 " + id));
             Assert.Single(_f.Calls("CompleteAsyncEvent 1 " + id + " 1 Completed"));
