@@ -30,7 +30,7 @@ namespace EldeNix.Map
         public static int SPJReadWord(Stream stream)
         {
             byte[] bs = new byte[2];
-            stream.Read(bs, 0, 2);
+            ReadFully(stream, bs);
             return BitConverter.ToInt16(bs, 0);
         }
 
@@ -42,7 +42,7 @@ namespace EldeNix.Map
         public static int SPJReadInteger(Stream stream)
         {
             byte[] bs = new byte[4];
-            stream.Read(bs, 0, 4);
+            ReadFully(stream, bs);
             return BitConverter.ToInt32(bs, 0);
         }
 
@@ -116,7 +116,7 @@ namespace EldeNix.Map
 
             MX = 0.0000152587890625;
             byte[] bs = new byte[10];
-            stream.Read(bs, 0, 10);
+            ReadFully(stream, bs);
 
             // Reads the 80-bit extended float: E0 to E3 hold the 64-bit mantissa as four
             // little-endian 16-bit words, low word first, and ES holds the sign bit and 15-bit
@@ -156,8 +156,23 @@ namespace EldeNix.Map
                 throw new InvalidDataException(string.Format("Invalid block length {0} in map data.", length));
             }
             byte[] bs = new byte[length];
-            stream.Read(bs, 0, bs.Length);
+            ReadFully(stream, bs);
             return bs;
+        }
+
+        /// <summary>
+        /// Fills bs from the stream, calling Read until it is full or the stream ends, since one
+        /// Read call may return fewer bytes than asked for.
+        /// </summary>
+        private static void ReadFully(Stream stream, byte[] bs)
+        {
+            int offset = 0;
+            while (offset < bs.Length)
+            {
+                int n = stream.Read(bs, offset, bs.Length - offset);
+                if (n <= 0) break;
+                offset += n;
+            }
         }
 
         /// <summary>
