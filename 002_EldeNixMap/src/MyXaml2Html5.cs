@@ -1311,14 +1311,14 @@ namespace EldeNix.Map
                     bFirst = false;
 
                     sb.AppendFormat("{0}{{\r\n", sInclude);
-                    sb.AppendFormat("{0}text: \"{1}\",\r\n", sExtraInclude, EscapeText(sFields[2]));
+                    sb.AppendFormat("{0}text: \"{1}\",\r\n", sExtraInclude, EscapeText(sFields[2]).Replace("\"", "\\\""));
                     sb.AppendFormat("{0}isExpanded: true,\r\n", sExtraInclude);
                     sb.AppendFormat("{0}viewId: \"{1}\",\r\n", sExtraInclude, sFields[0]);
                     sb.AppendFormat("{0}gridId: \"{1}\",\r\n", sExtraInclude, sGridName);
                     if (level > 0)
                     {
                         sb.AppendFormat("{0}parentGridId: \"{1}\",\r\n", sExtraInclude, BindingLoop);
-                        sb.AppendFormat("{0}parentGridText: \"{1}\",\r\n", sExtraInclude, EscapeText(sParentGridText));
+                        sb.AppendFormat("{0}parentGridText: \"{1}\",\r\n", sExtraInclude, EscapeText(sParentGridText).Replace("\"", "\\\""));
                     }
                     sb.AppendFormat("{0}children: [\r\n", sExtraInclude);
 
