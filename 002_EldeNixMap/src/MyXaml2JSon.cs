@@ -1747,7 +1747,7 @@ namespace EldeNix.Map
             // A token name that is not found in the map is quoted and shown as literal text
             // instead of an expression.
             if (tokenInfo == null)
-                sBindingToken = string.Format("'{0}'", sBindingToken);
+                sBindingToken = string.Format("'{0}'", sBindingToken.Replace("'", "\\'"));
 
             // Hack
             if (sBindingToken != "'Add a new line item by pressing the Down cursor key while on the last line item.  Delete a line item by holding down Ctrl and pressing Delete.'")
