@@ -1926,10 +1926,10 @@ namespace EldeNix.Map
                             WriteHLViewDetailsStart(bFirstField, bIsHlView, writer);
                             writer.WriteStartElement("TextBox", null);
                             writer.WriteAttributeString("Name", "cboDgt" + AI[0]);
-                            // This editor binds through Values[token] rather than the token
-                            // property used by its display template.
-                            writer.WriteAttributeString("Text", string.Format("{{Binding Values[{0}].Value, Mode=TwoWay}}", AI[0]));
-                            writer.WriteAttributeString("Background", string.Format("{{Binding Values[{0}].RequiredColor, Mode=OneWay}}", AI[0]));
+                            // This editor binds through the same token property as its display
+                            // template.
+                            writer.WriteAttributeString("Text", string.Format("{{Binding {0}.Value, Mode=TwoWay}}", AI[0]));
+                            writer.WriteAttributeString("Background", string.Format("{{Binding {0}.RequiredColor, Mode=OneWay}}", AI[0]));
                             writer.WriteAttributeString("VerticalScrollBarVisibility", "Visible");
                             writer.WriteAttributeString("HorizontalScrollBarVisibility", "Auto");
                             writer.WriteAttributeString("AcceptsReturn", "True");
