@@ -756,13 +756,13 @@ namespace EldeNix.Map
               switch (s.Substring(10))
               {
                 case "0x00000000":
-                  curItem.BackgroundColor = "Black";
+                  curItem.FontColor = 0x00000000;
                   break;
                 case "0x00FFFFFF":
-                  curItem.BackgroundColor = "White";
+                  curItem.FontColor = 0x00FFFFFF;
                   break;
                 case "0x00D8D8D8":
-                  curItem.BackgroundColor = "LightGrey";
+                  curItem.FontColor = 0x00D8D8D8;
                   break;
               }
             }
