@@ -171,15 +171,18 @@ namespace EldeNix.Map
 					writer.WriteEndElement();
 					// Each id token is registered and pushed only once. Later ConvertToken calls
 					// check this stack to tell which loops are already in scope.
+					int iIdPushCount = 0;
 					if (ReportTokens.IndexOf(string.Format("{0}_Id", loopPath)) == -1)
 					{
 						ReportTokens.Add(string.Format("{0}_Id", loopPath));
 						_osReportIdStack.Push(loopPath);
+						iIdPushCount++;
 					}
 					if (ReportTokens.IndexOf(string.Format("Loop_{0}_Id", reportItem.LoopID)) == -1)
 					{
 						ReportTokens.Add(string.Format("Loop_{0}_Id", reportItem.LoopID));
 						_osReportIdStack.Push(string.Format("Loop_{0}_Id", reportItem.LoopID));
+						iIdPushCount++;
 					}
 					writer.WriteStartElement("Visibility");
 					writer.WriteElementString("Hidden", string.Format("=Iif(Trim(Fields!Loop_{0}_Id.Value) <> \"\", false, true)", reportItem.LoopID));
@@ -200,7 +203,10 @@ namespace EldeNix.Map
 					writer.WriteElementString("Height", string.Format("{0}in", lastLoopHeight));
 					writer.WriteEndElement();
 					this._osReportListStack.Pop();
-					_osReportIdStack.Pop();
+					while (iIdPushCount-- > 0)
+					{
+						_osReportIdStack.Pop();
+					}
 					_iLoopLevel--;
 					// The list occupies a single block, so only its total height moves the caller
 					// down.
