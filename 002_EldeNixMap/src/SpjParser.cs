@@ -303,9 +303,9 @@ namespace EldeNix.Map
                     switch (sEntry[1])
                     {
                         case "0":       // Required
-                            // The token is looked up with field 3 as given, with no "T" prefix
-                            // added here.
-                            xmlCondition = FindTokenNode(sEntry[3]);
+                            // The token is looked up by field 3 with the "T" prefix added, as
+                            // used for the token index.
+                            xmlCondition = FindTokenNode("T" + sEntry[3]);
                             if (xmlCondition != null)
                             {
                                 xmlAttribute = xmlDoc.CreateAttribute("Manditory");
