@@ -954,6 +954,7 @@ namespace EldeNix.Map
                             if (iCountdown == TransactionId)
                             {
                                 FormatClientDataRow(writer, childRow, false, -1);
+                                iCountdown++;
                                 break;
                             }
                             iCountdown++;
@@ -1208,7 +1209,8 @@ namespace EldeNix.Map
                                 case DataFormat.UnformattedCurrency:
                                     // Numeric values get the interchange decimal mark replaced
                                     // with '.', so the client always sees a period.
-                                    node.InnerText = node.InnerText.Replace(DecimalMark, ".");
+                                    if (!String.IsNullOrEmpty(DecimalMark))
+                                        node.InnerText = node.InnerText.Replace(DecimalMark, ".");
                                     break;
                             }
                         }
