@@ -269,7 +269,7 @@ namespace EldeNix.Map
                                 // token. Only that direct two-way cycle is detected here.
                                 foreach (TokenDependency Possible2 in this.CalculationDependancies)
                                 {
-                                    if ((Possible2.TokenId == Possible.DependsOn) && (Possible2.DependsOn == token.Id))
+                                    if ((Possible2.TokenId == token.Id) && (Possible2.DependsOn == Possible.TokenId))
                                     {
                                         FoundLoop = true;
                                         break;
