@@ -4,6 +4,7 @@ namespace EldeNix.Map
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
+    using System.Security;
     using System.Text;
     using System.Xml;
     using System.Xml.Schema;
@@ -67,9 +68,9 @@ namespace EldeNix.Map
                             // equals the full length and the scan sees nothing.
                             iStart = iIndex;
                         }
-                        // iCodeStart is an index into the stripped copy, yet the scan below reads
-                        // Token.Calculation up to it; the two line up only when no modifier prefix
-                        // was removed.
+                        // iCodeStart is an index into the stripped copy; it is shifted by the length
+                        // of any removed modifier prefix before the scan below reads
+                        // Token.Calculation up to it.
                         iCodeStart = sCalculation.LastIndexOf('|');
                         iIndex = sCalculation.LastIndexOf(']');
                         // A '|' after the last ']' marks a trailing code section; an "@id" after
@@ -109,6 +110,7 @@ namespace EldeNix.Map
                                     }
                                 }
                             }
+                            iCodeStart += Token.Calculation.Length - sCalculation.Length;
                         }
                         else
                         {
@@ -251,9 +253,8 @@ namespace EldeNix.Map
                                 )
                             {
                                 oDependency = new TokenDependency(this);
-                                // Unlike the in-loop cases, this records Token.Id even when the
-                                // token is an alias.
-                                oDependency.TokenId = Token.Id;
+                                // As in the in-loop cases, an alias records the aliased token.
+                                oDependency.TokenId = Token.AliasOf != 0 ? Token.AliasOf : Token.Id;
                                 oDependency.DependsOn = Convert.ToInt32(Token.Calculation.Substring(iIndex, iStart - iIndex));
                                 this.CalculationDependancies.Add(oDependency);
                             }
@@ -562,11 +563,11 @@ namespace EldeNix.Map
                     if (iCodeStart >= 0)
                     {
                         // Includes the ':' so a reference ending right before it is closed by the
-                        // non-digit rule; the loop stops before the ':' itself.
+                        // non-digit rule; the loop includes the ':' itself.
                         sCondition = Node.InnerText.Substring(0, iCodeStart + 1);
                         iToken = -1;
                         bInString = false;
-                        for (iIndex = 0; iIndex < iCodeStart; iIndex++)
+                        for (iIndex = 0; iIndex <= iCodeStart; iIndex++)
                         {
                             if (bInString == false)
                             {
@@ -1006,10 +1007,10 @@ namespace EldeNix.Map
                 sLoopTables.Append("<LoopTables>");
                 foreach (LoopTableEntry Loop in this.loopTables)
                 {
-                    // Values go into the XML unescaped.
+                    // Identity, name and title values are escaped for XML.
                     sLoopTables.AppendFormat("<LoopTable><Id>{0}</Id><Identity>{1}</Identity><LoopCount>{2}</LoopCount>"
                     + "<LoopIndex>{3}</LoopIndex><Name>{4}</Name><Path>{5}</Path><Title>{6}</Title>"
-                    + "</LoopTable>", Loop.Id, Loop.LookupValue, Loop.RowCount, Loop.RowIndex, Loop.Name, Loop.Path, Loop.Title);
+                    + "</LoopTable>", Loop.Id, SecurityElement.Escape(Convert.ToString(Loop.LookupValue)), Loop.RowCount, Loop.RowIndex, SecurityElement.Escape(Convert.ToString(Loop.Name)), Loop.Path, SecurityElement.Escape(Convert.ToString(Loop.Title)));
                 }
                 sLoopTables.Append("</LoopTables>");
 
