@@ -85,9 +85,9 @@ namespace EldeNix.Map
 					if (oLoopEntry.Id <= 0 && oLoopEntry.Table.Rows.Count == 0) { oLoopEntry.AddRow(); }
 					oLoopEntry.Select();
 				}
-				// The index is stored as given and is not checked against RowCount; callers pass
-				// values from 0 to RowCount - 1.
-				oLoopEntry.RowIndex = LoopIndex;
+				// An index at or beyond RowCount is not stored, so the loop keeps its current
+				// position; callers pass values from 0 to RowCount - 1.
+				if (LoopIndex < oLoopEntry.RowCount) { oLoopEntry.RowIndex = LoopIndex; }
 
 				//not sure this is required, but I'll leave it in for now
 				if(RefreshChildren)
