@@ -782,7 +782,7 @@ namespace EldeNix.Map
           {
             // Adds copies of the active filled row up to TurnaroundCopies in total, skipping "_Id"
             // columns so each copy keeps its own key.
-            for (i = filledRows + 1; i < loop.TurnaroundCopies; i++)
+            for (i = filledRows; i < loop.TurnaroundCopies; i++)
             {
               AddLoop(loop.Id);
               foreach (DataColumn column in loop.Table.Columns)
