@@ -811,11 +811,11 @@ namespace EldeNix.Map
                 
                 if (EDFSuffix.Length > 0) Query += "[EDFSuffix={1}]";
                 
-                Query += "/TokenIDs[Token/@NextGenType={2} and (Token/Qualifiers/Qualifier={2} or Token/@DefaultValue={3})";
+                Query += "/TokenIDs[Token/@NextGenType={2} and (Token/Qualifiers/Qualifier={3} or Token/@DefaultValue={3})";
                 
-                if (MessageVersion.Length > 0) Query += " and Token/@NextGenType={4} and (Token/Qualifiers/Qualifier={4} or Token/@DefaultValue={5})";
+                if (MessageVersion.Length > 0) Query += " and Token/@NextGenType={4} and (Token/Qualifiers/Qualifier={5} or Token/@DefaultValue={5})";
                 
-                if (MessageRevision.Length > 0) Query += " and Token/@NextGenType={6} and (Token/Qualifiers/Qualifier={6} or Token/@DefaultValue={7})";
+                if (MessageRevision.Length > 0) Query += " and Token/@NextGenType={6} and (Token/Qualifiers/Qualifier={7} or Token/@DefaultValue={7})";
                 
                 Query += "]/..";
                 
