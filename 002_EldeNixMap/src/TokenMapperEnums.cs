@@ -210,7 +210,7 @@ namespace EldeNix.Map
         /// Acknowledgment_TxnType
         /// </summary>
         [EnumMember]
-        Acknowledgment_TxnType = 6,
+        Acknowledgment_TxnType = 8,
 
         /// <summary>
         /// Acknowledgment_Version
@@ -982,7 +982,7 @@ namespace EldeNix.Map
         /// Misc_4
         /// </summary>
         [EnumMember]
-        Misc_4 = 116,
+        Misc_4 = 115,
 
         /// <summary>
         /// Counter 1
