@@ -196,9 +196,8 @@ public class TcEncoding
     {
         System.Text.Encoding enc=DefaultEncoding;
 
-        // The file is opened for read and write with no sharing, so this fails while any other
-        // handle has the file open, even if that handle is only reading.
-        FileStream fsImportFile = new FileStream(FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+        // The file is opened for reading only, and other handles may read it at the same time.
+        FileStream fsImportFile = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 
         enc=GetEncodingForStream(fsImportFile, DefaultEncoding);
 

@@ -108,6 +108,10 @@ public class LibraryTests : IDisposable
 		string xml = Path.Combine(_dir, "decl.xml");
 		File.WriteAllText(xml, "<?xml version=\"1.0\" encoding=\"windows-1250\"?><a/>", Encoding.ASCII);
 		Assert.Equal(1250, TcEncoding.GetEncodingForFile(xml, Encoding.ASCII).CodePage);
+
+		// A file another handle has open for reading is still detected.
+		using (new FileStream(bom, FileMode.Open, FileAccess.Read, FileShare.Read))
+			Assert.Equal(1200, TcEncoding.GetEncodingForFile(bom, Encoding.ASCII).CodePage);
 	}
 
 	[Fact]
