@@ -29,12 +29,14 @@ namespace LanleTix
         #region Public Functions
         public bool Add(string sUserName)
         {
-            return _currentProcesses.Add(sUserName);
+            lock(_oLock)
+                return _currentProcesses.Add(sUserName);
         }
 
         public bool Remove(string sUserName)
         {
-            return _currentProcesses.Remove(sUserName);
+            lock(_oLock)
+                return _currentProcesses.Remove(sUserName);
         }
 
         public void RefreshCache()
