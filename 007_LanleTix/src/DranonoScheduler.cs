@@ -604,7 +604,7 @@ namespace LanleTix
 					Guid reqId = Guid.NewGuid();
 					scheduledEvent.RequestID = reqId;
 					scheduledEvent.RequestSequenceID = 0;
-					lock (_oLockObject)
+					lock (_oQueueEvtLock)
 					{
 						var t = new Tuple<Guid, int>(scheduledEvent.RequestID, scheduledEvent.RequestSequenceID);
 						_schEvents.Add(t, scheduledEvent);
@@ -1519,10 +1519,13 @@ namespace LanleTix
 			{
 				// if this event is finished, then remove it from the dictionary
 				// and do nothing else.
-				if (_schEvents[t].Finished)
+				lock (_oQueueEvtLock)
 				{
-					_schEvents.Remove(t); 
-					return;
+					if (_schEvents[t].Finished)
+					{
+						_schEvents.Remove(t); 
+						return;
+					}
 				}
 				// Another attempt at a failed event; Attempts goes up by one each time, so it
 				// finishes after at most three tries.
