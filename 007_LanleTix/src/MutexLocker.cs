@@ -72,8 +72,15 @@ namespace LanleTix
                 EventLogEntryType.Information, 50004, false);
 
             // Blocks with no timeout until the lock is acquired; if its previous owner exited
-            // without releasing it, this throws AbandonedMutexException.
-            _mutex.WaitOne();
+            // without releasing it, WaitOne throws AbandonedMutexException yet still grants ownership.
+            try
+            {
+                _mutex.WaitOne();
+            }
+            catch (AbandonedMutexException)
+            {
+                // This thread now owns the mutex; continue so Dispose can release it.
+            }
 
             DranonoIntSvcLog.LogMessage($"{_mutexName} is available\r\n" +
                 $"    {DateTime.UtcNow} (UTC) {DranonoIntSvcLog.ProcessInformation}",
