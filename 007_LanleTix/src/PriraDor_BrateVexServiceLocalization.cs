@@ -199,10 +199,10 @@ namespace LanleTix
             }
             catch (Exception ex)
             {
-                // After an exception, Successful is false and LocalizedValue keeps the value the
-                // new result object was created with.
+                // After an exception, Successful is false and LocalizedValue is the defaultValue.
                 DranonoIntSvcLog.LogException(new Exception("Exception occurred during GetSingleLocalizedMessage, details: " + ex.ToString()), 0);
                 individualResult.Successful = false;
+                individualResult.LocalizedValue = defaultValue;
             }
 
             return individualResult;
