@@ -295,6 +295,8 @@ namespace LanleTix
                 eventArgs.TxnFrameworkEvent = TxnFrameworkEvent.InvokeTxnList;
                 eventArgs.BspCompanyID = _iBspCompanyID;
                 eventArgs.SearchID = iSearchId;
+                eventArgs.EventID = e.EventID;
+                eventArgs.RequestUser = request.EventData.RequestUser;
 
                 detailsrequest.EventData = eventArgs;
                 // This call also sets the shared session, control date and company fields from

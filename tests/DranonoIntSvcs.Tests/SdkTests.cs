@@ -217,7 +217,10 @@ namespace DranonoIntSvcs.Tests
 			Response response = _f.Send(new TxnFrameworkEventArgs { SdkInterface = SdkInterfaces.ProcessFrameworkImport, EventID = 9, ImportProcessingMode = ImportProcessingMode.All });
 
 			Assert.Equal(WcfStatus.Success, response.WcfStatus);
-			var phases = _f.Received().Select(r => r.EventData).OfType<TxnFrameworkEventArgs>().Where(e => e.SdkInterface == SdkInterfaces.ProcessFrameworkImport).ToList();
+			Request[] received = _f.Received();
+			BaseEventArgs filter = received.Single(r => r.EventData.SdkInterface == SdkInterfaces.SdkTcFrameworkTxnListFilter).EventData;
+			Assert.Equal((9, "user1"), (filter.EventID, filter.RequestUser));
+			var phases = received.Select(r => r.EventData).OfType<TxnFrameworkEventArgs>().Where(e => e.SdkInterface == SdkInterfaces.ProcessFrameworkImport).ToList();
 			Assert.Equal(new[] { FrameworkImportPhase.GetData, FrameworkImportPhase.GetData, FrameworkImportPhase.Finalize, FrameworkImportPhase.CleanUp }, phases.Select(e => e.ImportPhase).ToArray());
 			Assert.Contains("SO-1", phases[0].TxnData.Single());
 			Assert.Contains("SO-2", phases[1].TxnData.Single());
