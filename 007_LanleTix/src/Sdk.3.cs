@@ -241,7 +241,7 @@ namespace LanleTix
                     frameworkRequest = new TxnFrameworkEventArgs();
                     if (eventArgs.ImportProcessingMode == ImportProcessingMode.Async)
                     {
-                        frameworkRequest.ParametersAsString = eventArgs.ParametersAsString;
+                        frameworkRequest.ParametersAsString = importQueue[0].ParametersAsString;
                     }
 
                     frameworkRequest.SdkInterface = importQueue[0].SdkInterface;
