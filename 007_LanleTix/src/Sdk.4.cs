@@ -193,6 +193,7 @@ namespace LanleTix
                         lcEvt.ImportPhase = FrameworkImportPhase.ImportInterfaceOrganizeToIntegration;
                         lcEvt.ProgressMessage = MSG_IMPORTING;
                         lcEvt.CloudIntegrationRequest = eventArgs.CloudIntegrationRequest;
+                        lcEvt.ImportProcessingMode = eventArgs.ImportProcessingMode;
                         lcEvt.BspCompanyID = this._iBspCompanyID;
                         lcEvt.SearchID = -1;
 
