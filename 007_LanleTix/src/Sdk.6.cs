@@ -158,9 +158,9 @@ namespace LanleTix
             foreach (int exportCompanyID in evt.ExportCompanyIDs)
             {
                 // Within one company ID, the rows with the prompt flag set come first. The first
-                // row for a company is the one that decides whether a missing export path is
-                // reported. When both kinds of row exist, that means a row that can prompt is the
-                // one that gets checked.
+                // row for a company is always checked for a missing export path, and later rows
+                // are checked too when their path is empty. When both kinds of row exist, that
+                // means a row that can prompt is the one checked first.
                 foreach (droBspCompanys bspCompany in dsTransactionList.BspCompanys.Rows
                                                                 .Where(b => b.BspCompanyID == exportCompanyID)
                                                                 .OrderByDescending(df => df.ShippingPromptOnExportDirClear == true))
@@ -170,10 +170,10 @@ namespace LanleTix
                     //Only companies where FlatFileFormats != 0 get processed
                     if (bspCompanyDTO != null && bspCompanyDTO.FlatFileFormats != 0)
                     {
-                        // Only the first row seen for a company is checked for a missing export
-                        // directory. A later row for the same company with an empty path skips
-                        // that check and still reaches the directory handling below.
-                        if (!bspCompanysProcessed.Contains(bspCompanyDTO.BspCompanyID))
+                        // The first row seen for a company, and any later row with an empty path,
+                        // is checked for a missing export directory before the directory handling
+                        // below.
+                        if (!bspCompanysProcessed.Contains(bspCompanyDTO.BspCompanyID) || String.IsNullOrEmpty(bspCompanyDTO.ShippingExportNetworkPath))
                         {
                             bspCompanysProcessed.Add(bspCompanyDTO.BspCompanyID);
                             // Verify that BspCompany records have an Export Directory defined.

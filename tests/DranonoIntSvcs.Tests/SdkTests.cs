@@ -421,6 +421,15 @@ namespace DranonoIntSvcs.Tests
 			Assert.Equal(WcfStatus.Failure, response.WcfStatus);
 			Assert.Equal("Export directory has not been defined for company North / Books", response.ResponseStatus.Single().MessageData);
 			Assert.DoesNotContain(_f.Received(), r => r.EventData.SdkInterface == SdkInterfaces.ShipExport);
+
+			// A second row of the company without a folder, after one with a folder, gets the same message.
+			var companies = _f.Companies(c => { c.FlatFileFormats = 1; c.ShippingExportNetworkPath = Path.Combine(_f.Root, "ship2"); });
+			companies.BspCompanys.Add(new droBspCompanys { BspCompanyID = 1, CompanyName = "North", BSPName = "Books", FlatFileFormats = 1, ShippingExportNetworkPath = "" });
+			_f.Keep(SdkInterfaces.TransactionList, companies);
+			response = _f.Send(request);
+
+			Assert.Equal(WcfStatus.Failure, response.WcfStatus);
+			Assert.Equal("Export directory has not been defined for company North / Books", response.ResponseStatus.Single().MessageData);
 		}
 	}
 }
