@@ -525,11 +525,11 @@ namespace LanleTix
                 if (xeCurrentElement.HasAttributes)
                 {
                     // Attribute("Type") returns null on an element that has other attributes but
-                    // no Type, so the Value access throws. The same applies to Name below, once
-                    // Type equals "Transactions".
-                    if (xeCurrentElement.Attribute("Type").Value.Equals("Transactions"))
+                    // no Type, and the string cast turns that into no match. The same applies to
+                    // Name below, once Type equals "Transactions".
+                    if ("Transactions".Equals((string)xeCurrentElement.Attribute("Type")))
                     {
-                        if (xeCurrentElement.Attribute("Name").Value.Equals("ProcessingMode"))
+                        if ("ProcessingMode".Equals((string)xeCurrentElement.Attribute("Name")))
                         {
                             sProcessingMode = xeCurrentElement.Value;
                             break;
