@@ -774,9 +774,9 @@ namespace LanleTix
                             {
                                 status = EnumPublic.AsyncStatus.Error;
                             }
-                            // This check runs after the error check, so a result holding both
-                            // errors and warnings ends as Warning.
-                            if(response2.ResponseStatus.Any(x => x.MessageType == EnumPublic.MessageType.Warning))
+                            // This check runs only when the error check did not match, so a
+                            // result holding both errors and warnings stays Error.
+                            else if(response2.ResponseStatus.Any(x => x.MessageType == EnumPublic.MessageType.Warning))
                             {
                                 status = EnumPublic.AsyncStatus.Warning;
                             }
