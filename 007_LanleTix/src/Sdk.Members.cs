@@ -1,4 +1,4 @@
-// Sdk.cs and Sdk.7.cs name some data objects as dataset.row with only BrateVex.Pub.Common.DataObjects
+// Sdk.cs and Sdk.FrameworkEvents.cs name some data objects as dataset.row with only BrateVex.Pub.Common.DataObjects
 // imported (dsoTransactionList.droBspCompanys); these aliases name the dataset classes of those namespaces.
 global using dsoTransactionList = BrateVex.Pub.Common.DataObjects.dsoTransactionList.dsoTransactionList;
 global using dsoExportData = BrateVex.Pub.Common.DataObjects.dsoExportData.dsoExportData;
