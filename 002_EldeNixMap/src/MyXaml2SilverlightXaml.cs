@@ -111,7 +111,7 @@ namespace EldeNix.Map
             myMap.XmlResolver = null;
             myMap.InnerXml = MyMap;
             // Throws NullReferenceException if the map lacks EPP/Transaction/TokenIDs.
-            mapTokens = (XmlElement)myMap["EPP"]["Transaction"]["TokenIDs"];
+            mapTokens = myMap["EPP"]["Transaction"]["TokenIDs"];
             // The first child of the root is taken to be the TcDynamicPanel. Its Code and Controls
             // children drive the whole conversion.
             tcDynamicPanel = (XmlElement)myXaml["MyXaml"].FirstChild;

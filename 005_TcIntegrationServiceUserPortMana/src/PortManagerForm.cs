@@ -710,7 +710,7 @@ namespace TcIntegrationServiceUserPortManager
         {
             // These are the (user, port) pairs as last loaded or saved.
             var origUsers = _lstPreviousStates.First().Rows.Cast<DataRow>()
-                .Select(drUserInfo => new Tuple<string, string>(((DataRow)drUserInfo).Field<string>(DT_COLUMN_USER_NAME), ((DataRow)drUserInfo).Field<string>(DT_COLUMN_PORT)));
+                .Select(drUserInfo => new Tuple<string, string>(drUserInfo.Field<string>(DT_COLUMN_USER_NAME), drUserInfo.Field<string>(DT_COLUMN_PORT)));
             
             // A user is unregistered when it no longer exists or its port changed. For example,
             // alice moving from 50000 to 50010 releases 50000 (HTTP) and 50001 (HTTPS).

@@ -308,7 +308,7 @@ namespace LanleTix
                 rootCompositeFrameWorkEvent.RequestSequenceID = request.EventData.RequestSequenceID;
                 rootCompositeFrameWorkEvent.IsAsyncEvent = true;
                 rootCompositeFrameWorkEvent.AsyncEventName = request.EventData.AsyncEventName;
-                ((TxnFrameworkEventArgs)(rootCompositeFrameWorkEvent)).AsyncFrameworkImportEvents = asynchRequestList;
+                rootCompositeFrameWorkEvent.AsyncFrameworkImportEvents = asynchRequestList;
 
                 response = ProcessRequest(rootCompositeFrameWorkEvent);
                 isSuccessfulFromMethodPespective = true;

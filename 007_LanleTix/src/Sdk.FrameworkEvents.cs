@@ -260,7 +260,7 @@ namespace LanleTix
                     XmlAttribute oConfigIdAttribute = xdRequest[Sessions.tmConfigParamKeyword.PARAMETERS].Attributes[Sessions.eFramework.FORMATCONFIGID];
                     if (oConfigIdAttribute == null)
                     {
-                        oConfigIdAttribute = (XmlAttribute)xdRequest.CreateAttribute(Sessions.eFramework.FORMATCONFIGID);
+                        oConfigIdAttribute = xdRequest.CreateAttribute(Sessions.eFramework.FORMATCONFIGID);
                         xdRequest[Sessions.tmConfigParamKeyword.PARAMETERS].Attributes.Append(oConfigIdAttribute);
                     }
                     // Shows -1 when the partner has no format config id. The plug-in then still
@@ -388,7 +388,7 @@ namespace LanleTix
                     XmlAttribute oConfigIdAttribute = xdRequest[Sessions.tmConfigParamKeyword.PARAMETERS].Attributes[Sessions.eFramework.FORMATCONFIGID];
                     if (oConfigIdAttribute == null)
                     {
-                        oConfigIdAttribute = (XmlAttribute)xdRequest.CreateAttribute(Sessions.eFramework.FORMATCONFIGID);
+                        oConfigIdAttribute = xdRequest.CreateAttribute(Sessions.eFramework.FORMATCONFIGID);
                         xdRequest[Sessions.tmConfigParamKeyword.PARAMETERS].Attributes.Append(oConfigIdAttribute);
                     }
                     // Shows -1 when the partner has no format config id. The plug-in then still

@@ -140,7 +140,7 @@ namespace LanleTix
             // kept a row, the loop would never end.
             while (currentIndex < dsExportData.ExportData.Rows.Count)
             {
-                droExportData row = (droExportData)dsExportData.ExportData.Rows[currentIndex];
+                droExportData row = dsExportData.ExportData.Rows[currentIndex];
                 _iBspCompanyID = row.BspCompanyID;
                 _iBspPlugInID = row.BspPlugInID;
                 _sCurrentFileGuid = row.FileGuid;

@@ -248,7 +248,7 @@ namespace LanleTix
             {
                 // The same argument object is reused for every batch, so values set here carry
                 // over to later calls unless they are set again.
-                TxnFrameworkEventArgs TxnfwieventArgs = (TxnFrameworkEventArgs)e;
+                TxnFrameworkEventArgs TxnfwieventArgs = e;
                 TxnfwieventArgs.BspCompanyID = _iBspCompanyID;
                 TxnfwieventArgs.SearchID = iSearchId;
                 TxnfwieventArgs.CloudScheImportFirstBatch = true;

@@ -724,11 +724,10 @@ namespace LanleTix
 
                 try
                 {
-                    // ResponseParameters is expected to be a Dictionary<string, object>.
                     // Post-processing runs only when the response names its SDK interface.
-                    if(((Dictionary<string, object>)response.ResponseParameters).ContainsKey("SdkInterface"))
+                    if(response.ResponseParameters.ContainsKey("SdkInterface"))
                     {
-                        switch ((EnumSdkServices.SdkInterfaces)((Dictionary<string, object>)response.ResponseParameters)["SdkInterface"])
+                        switch ((EnumSdkServices.SdkInterfaces)response.ResponseParameters["SdkInterface"])
                         {
                             case EnumSdkServices.SdkInterfaces.Export:
                                 int iTxnCount;
@@ -811,19 +810,19 @@ namespace LanleTix
 
                 // The "EventID" key must be present, because the indexer throws on a missing key.
                 // A null value falls back to the event ID recorded at start.
-                int? eventId = ((Dictionary<string, object>)response.ResponseParameters)["EventID"] != null ?
-                               (int)((Dictionary<string, object>)response.ResponseParameters)["EventID"] :
-                                (int?)details.EventID;
+                int? eventId = response.ResponseParameters["EventID"] != null ?
+                               (int)response.ResponseParameters["EventID"] :
+                                details.EventID;
 
                 EnumSdkServices.SdkInterfaces sdkInterface;
                 // Without "SdkInterface" in the response, the interface recorded at start is used.
-                if(((Dictionary<string, object>)response.ResponseParameters).ContainsKey("SdkInterface"))
+                if(response.ResponseParameters.ContainsKey("SdkInterface"))
                 {
-                    sdkInterface = (EnumSdkServices.SdkInterfaces)((Dictionary<string, object>)response.ResponseParameters)["SdkInterface"];
+                    sdkInterface = (EnumSdkServices.SdkInterfaces)response.ResponseParameters["SdkInterface"];
                 }
                 else
                 {
-                    sdkInterface = (EnumSdkServices.SdkInterfaces)details.SdkInterface;
+                    sdkInterface = details.SdkInterface;
                 }
 
                 DranonoIntSvcLog.LogMessage(string.Format("Marking async as complete with status of {0}\r\n", status) +
@@ -1203,14 +1202,14 @@ namespace LanleTix
                         DorveRixServiceClient remoteDorveRixServiceClient = GetDorveRixServicesClient(Connection);
                         // The interface and event ID are filled in when the response lacks them,
                         // so ProcessPostProcessCommand can read both keys without throwing.
-                        if(!((Dictionary<string, object>)response.ResponseParameters).ContainsKey("SdkInterface"))
+                        if(!response.ResponseParameters.ContainsKey("SdkInterface"))
                         {
-                            ((Dictionary<string, object>)response.ResponseParameters).Add("SdkInterface", request.EventData.SdkInterface);
+                            response.ResponseParameters.Add("SdkInterface", request.EventData.SdkInterface);
                         }
 
-                        if(!((Dictionary<string, object>)response.ResponseParameters).ContainsKey("EventID"))
+                        if(!response.ResponseParameters.ContainsKey("EventID"))
                         {
-                            ((Dictionary<string, object>)response.ResponseParameters).Add("EventID", request.EventData.EventID);
+                            response.ResponseParameters.Add("EventID", request.EventData.EventID);
                         }
 
                         ProcessPostProcessCommand(Connection,
