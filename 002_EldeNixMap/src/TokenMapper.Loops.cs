@@ -361,7 +361,7 @@ namespace EldeNix.Map
 						if(oLoopEntry.ParentTable == null) {break;}
 						// Reselecting the parent reloads this loop's rows without the deleted one.
 						// After that the original index is reapplied, which may now point at the
-						// next row or past the end.
+						// next row; past the end it is not stored, and the loop keeps its row.
 						SetLoopIndex(oLoopEntry.ParentTable.Id,
 							((LoopTableEntry)oLoopEntry.ParentTable).RowIndex);
 						//reset the positions
