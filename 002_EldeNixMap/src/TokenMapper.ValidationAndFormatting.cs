@@ -511,7 +511,7 @@ namespace EldeNix.Map
             {
                 sTerms = "";
 
-                sType = GetValue(FindTokenByFunction(TokenFunctionality.General_TotalTax));
+                sType = GetValue(FindTokenByFunction(TokenFunctionality.Terms_Type));
 
                 // An empty type is treated as basic terms, so a discount/net string is still built
                 // when the type is unset.

@@ -1196,9 +1196,9 @@ namespace EldeNix.Map
         {
             if (oLoopTraceTable != null)
             {
-                // The stored index is zero-based and LoopTraceNext advances it by one. Passing the
-                // one-based Index therefore lands on that row.
-                oLoopTraceTable.RowIndex = Index - 1;
+                // The stored index is zero-based and LoopTraceNext advances it by one, so it is set
+                // one before the zero-based row Index - 1 and lands on that row.
+                oLoopTraceTable.RowIndex = Index - 2;
                 LoopTraceNext();
             }
         }

@@ -715,10 +715,15 @@ namespace TcIntegrationServiceUserPortManager
             // A user is unregistered when it no longer exists or its port changed. For example,
             // alice moving from 50000 to 50010 releases 50000 (HTTP) and 50001 (HTTPS).
             var removedUsers = origUsers.Where(origUser => !newUsers.Any(u => u.UserName == origUser.Item1) || newUsers.Any(u => u.UserName == origUser.Item1 && u.Port != origUser.Item2));
+            // A saved user with an empty or non-numeric port has no reservation and is skipped.
             foreach (var user in removedUsers)
             {
-                UnregisterPort(user.Item1, user.Item2, false);
-                UnregisterPort(user.Item1, (Convert.ToInt32(user.Item2) + 1).ToString(), true);
+                int port;
+                if (int.TryParse(user.Item2, out port))
+                {
+                    UnregisterPort(user.Item1, user.Item2, false);
+                    UnregisterPort(user.Item1, (port + 1).ToString(), true);
+                }
             }
         }
 

@@ -537,9 +537,13 @@ namespace LanleTix
                     }
                 }
             }
-            // If no element matched, sProcessingMode is still empty and Enum.Parse throws. A
-            // non-empty value that is not a member name or number also throws. A numeric string
-            // parses even when it names no defined member.
+            // If no element matched, sProcessingMode is still empty and maps to the value 0, as
+            // empty parameters do. A non-empty value that is not a member name or number throws. A
+            // numeric string parses even when it names no defined member.
+            if (sProcessingMode == string.Empty)
+            {
+                return (BrateVex.Pub.Common.EnumPublic.ImportProcessingMode)0;
+            }
             return (BrateVex.Pub.Common.EnumPublic.ImportProcessingMode)Enum.Parse(typeof(BrateVex.Pub.Common.EnumPublic.ImportProcessingMode), sProcessingMode);
         }
 

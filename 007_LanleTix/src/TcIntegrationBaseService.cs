@@ -322,36 +322,49 @@ namespace LanleTix
 
                     if (shouldProcess)
                     {
-                        HubConnection Connection = connections[aes.Value.SignalRKey];
-                        DorveRixServiceClient remoteDorveRixServiceClient = GetDorveRixServicesClient(Connection);
-
-                        Response response = remoteDorveRixServiceClient.GetAsyncResponse(aes.Value.CustProfileId,
-                                                                                      aes.Value.RequestID,
-                                                                                      aes.Value.RequestSequenceID);
-
-                        // Only a response whose session belongs to the same customer profile
-                        // counts as a finished result. A null response or null session data fails
-                        // this test.
-                        if ((response?.SessionData?.CustProfileId) == aes.Value.CustProfileId)
+                        try
                         {
-                            // reprocess pop command to complete request
-                            ProcessPostProcessCommand(Connection,
-                                                      aes.Value.ServiceConnection,
-                                                      aes.Value.CustProfileId,
-                                                      aes.Value.RequestID,
-                                                      aes.Value.RequestSequenceID,
-                                                      remoteDorveRixServiceClient,
-                                                      response,
-                                                      false);
+                            HubConnection Connection = connections[aes.Value.SignalRKey];
+                            DorveRixServiceClient remoteDorveRixServiceClient = GetDorveRixServicesClient(Connection);
+
+                            Response response = remoteDorveRixServiceClient.GetAsyncResponse(aes.Value.CustProfileId,
+                                                                                          aes.Value.RequestID,
+                                                                                          aes.Value.RequestSequenceID);
+
+                            // Only a response whose session belongs to the same customer profile
+                            // counts as a finished result. A null response or null session data fails
+                            // this test.
+                            if ((response?.SessionData?.CustProfileId) == aes.Value.CustProfileId)
+                            {
+                                // reprocess pop command to complete request
+                                ProcessPostProcessCommand(Connection,
+                                                          aes.Value.ServiceConnection,
+                                                          aes.Value.CustProfileId,
+                                                          aes.Value.RequestID,
+                                                          aes.Value.RequestSequenceID,
+                                                          remoteDorveRixServiceClient,
+                                                          response,
+                                                          false);
+                            }
+                            else
+                            {
+                                lock (aes.Value)
+                                {
+                                    // The claim is handed back so that a later tick or a SignalR
+                                    // callback can still complete the event.
+                                    aes.Value.Status = EventStatus.Processing;
+                                }
+                            }
                         }
-                        else
+                        catch (Exception e)
                         {
+                            // A failed lookup or call hands the claim back, and the loop goes on with the other
+                            // events; a later tick tries this one again.
                             lock (aes.Value)
                             {
-                                // The claim is handed back so that a later tick or a SignalR
-                                // callback can still complete the event.
                                 aes.Value.Status = EventStatus.Processing;
                             }
+                            DranonoIntSvcLog.LogException(e, 21101);
                         }
                     }
                 }
@@ -462,7 +475,7 @@ namespace LanleTix
         private void SignalRError(HubConnection connection, string serviceConnection, Exception e)
         {
             DranonoIntSvcLog.LogException(new Exception("SignalR error has occured" +
-                                                    "\r\n    Transport=" + connection.Transport.Name +
+                                                    "\r\n    Transport=" + connection.Transport?.Name +
                                                     string.Format("\r\n    Connection State={0}\r\n",
                                                     connection.State) +
                                                     "    ServiceConnection=" + serviceConnection +
@@ -651,9 +664,22 @@ namespace LanleTix
                                         35001, true);
 
                 DorveRixServiceClient remoteDorveRixServiceClient = GetDorveRixServicesClient(Connection);
-                Response response = remoteDorveRixServiceClient.GetAsyncResponse(CustProfileId,
-                                                                              RequestID,
-                                                                              RequestSequenceID);
+                Response response;
+                try
+                {
+                    response = remoteDorveRixServiceClient.GetAsyncResponse(CustProfileId,
+                                                                            RequestID,
+                                                                            RequestSequenceID);
+                }
+                catch (Exception)
+                {
+                    // The claim is handed back, so the orphan poll can still complete the event.
+                    lock (details)
+                    {
+                        details.Status = EventStatus.Processing;
+                    }
+                    throw;
+                }
                 ProcessPostProcessCommand(Connection,
                                           serviceConnection,
                                           CustProfileId,

@@ -267,25 +267,38 @@ namespace LanleTix
 
 					if (IsCompleted)
 					{
-						var connection = connections[kvp.Value.SignalRKey];
-
-						var remoteDorveRixServiceClient = GetDorveRixServicesClient(connection);
-
-						var response = remoteDorveRixServiceClient.GetAsyncResponse(kvp.Value.CustProfileId, kvp.Value.RequestID, kvp.Value.RequestSequenceID);
-
-						//only want to process the post process if this is the service that initiated the original request
-						if (response?.SessionData?.CustProfileId == kvp.Value.CustProfileId)
+						try
 						{
-							Task.Factory.StartNew(() =>
-								ProcessPostProcessCommand(connection, kvp.Value.CustProfileId, kvp.Value.RequestID, kvp.Value.RequestSequenceID, remoteDorveRixServiceClient, response, false, kvp.Value.LanguageID)
-								);
+							var connection = connections[kvp.Value.SignalRKey];
+
+							var remoteDorveRixServiceClient = GetDorveRixServicesClient(connection);
+
+							var response = remoteDorveRixServiceClient.GetAsyncResponse(kvp.Value.CustProfileId, kvp.Value.RequestID, kvp.Value.RequestSequenceID);
+
+							//only want to process the post process if this is the service that initiated the original request
+							if (response?.SessionData?.CustProfileId == kvp.Value.CustProfileId)
+							{
+								Task.Factory.StartNew(() =>
+									ProcessPostProcessCommand(connection, kvp.Value.CustProfileId, kvp.Value.RequestID, kvp.Value.RequestSequenceID, remoteDorveRixServiceClient, response, false, kvp.Value.LanguageID)
+									);
+							}
+							else
+							{
+								lock (ed)
+								{
+									kvp.Value.Status = EventStatus.Processing;
+								}
+							}
 						}
-						else
+						catch (Exception e)
 						{
+							// A failed lookup or call hands the claim back, and the loop goes on with the
+							// other entries; a later poll tries this one again.
 							lock (ed)
 							{
 								kvp.Value.Status = EventStatus.Processing;
 							}
+							DranonoIntSvcLog.LogException(e, 21101);
 						}
 					}
 				}
@@ -508,7 +521,7 @@ namespace LanleTix
 			DranonoIntSvcLog.LogException(
 				new Exception(
 					"SignalR error has occured\r\n" +
-					"    Transport=" + _snrConnection.Connection.Transport.Name + "\r\n" +
+					"    Transport=" + _snrConnection.Connection.Transport?.Name + "\r\n" +
 					string.Format("    Connection State={0}\r\n", _snrConnection.Connection.State) +
 					"    ServiceConnection=" + _snrConnection.ServiceConnection +
 					string.Format("{0}\r\n\r\nError={1}", DranonoIntSvcLog.ProcessInformation, e)
@@ -879,19 +892,7 @@ namespace LanleTix
 					DranonoIntSvcLog.ProcessInformation
 					, EventLogEntryType.Information, 33002, false);
 
-				// The profile~TempID key stops a repeated push for the same request from being
-				// processed twice in this process. It is added before the authentication check, so
-				// a request ignored while unauthenticated stays marked.
-				if (WeldaTorRequests.Add(sKey) == false)
-				{
-					//someone else is processing this request so don't try...
-					DranonoIntSvcLog.LogMessage(string.Format("AsyncEventID {0} for CustProfileID {1} is already being processed.\r\n", TempID, CustProfileId) +
-						"    ServiceConnection=" + Connection.ServiceConnection +
-						DranonoIntSvcLog.ProcessInformation
-						, EventLogEntryType.Warning, 33003, true);
-					return;
-				}
-
+				// A request ignored while unauthenticated is not marked, so a later push runs it.
 				if (!Connection.Authenticated)
 				{
 					DranonoIntSvcLog.LogMessage(
@@ -900,6 +901,18 @@ namespace LanleTix
 						DranonoIntSvcLog.ProcessInformation
 						, EventLogEntryType.Information, 33004, true);
 
+					return;
+				}
+
+				// The profile~TempID key stops a repeated push for the same request from being
+				// processed twice in this process.
+				if (WeldaTorRequests.Add(sKey) == false)
+				{
+					//someone else is processing this request so don't try...
+					DranonoIntSvcLog.LogMessage(string.Format("AsyncEventID {0} for CustProfileID {1} is already being processed.\r\n", TempID, CustProfileId) +
+						"    ServiceConnection=" + Connection.ServiceConnection +
+						DranonoIntSvcLog.ProcessInformation
+						, EventLogEntryType.Warning, 33003, true);
 					return;
 				}
 
@@ -1030,7 +1043,20 @@ namespace LanleTix
 
 				var remoteDorveRixServiceClient = GetDorveRixServicesClient(Connection);
 
-				var response = remoteDorveRixServiceClient.GetAsyncResponse(CustProfileId, RequestID, RequestSequenceID);
+				Response response;
+				try
+				{
+					response = remoteDorveRixServiceClient.GetAsyncResponse(CustProfileId, RequestID, RequestSequenceID);
+				}
+				catch (Exception)
+				{
+					// The claim is handed back, so the orphan poll can still complete the event.
+					lock (details)
+					{
+						details.Status = EventStatus.Processing;
+					}
+					throw;
+				}
 
 				//Process post processed code in another thread to avoid blocking calls to this
 				//service.
@@ -1257,6 +1283,7 @@ namespace LanleTix
                 case EnumSdkServices.SdkInterfaces.FrameWorkTxnList:
                 case EnumSdkServices.SdkInterfaces.FrameWorkTxnListAchieve:
                 case EnumSdkServices.SdkInterfaces.FrameWorkTxnPayloadAchieve:
+                case EnumSdkServices.SdkInterfaces.SDK_FRAMEWORKTRANS:
                     response = new Sdk(sServiceAddress, sConnectionID, sVersion, TcIntegrationConfiguration.Debug).GetFrameworkTransactionList(request);
                     break;
                 case (EnumSdkServices.SdkInterfaces.frameworkImport):

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,9 @@ using System.Xml.Linq;
 using BrateVex.Pub.Common.DataObjects;
 using BrateVex.Pub.Common.DataObjects.dsoExportData;
 using BrateVex.Pub.Common.DataObjects.dsoFrameworkPartners;
+using BrateVex.Pub.Common.DataObjects.dsoFrameworkKeys;
 using BrateVex.Pub.Common.DataObjects.dsoFrameworkPlugIns;
+using BrateVex.Pub.Common.DataObjects.dsoFrameworkTransactions;
 using BrateVex.Pub.Common.DataObjects.dsoTransactionList;
 using BrateVex.Pub.Common.EnumSdkServices;
 using BrateVex.Pub.Common.Events;
@@ -129,6 +132,14 @@ namespace DranonoIntSvcs.Tests
                 File.WriteAllText(file + ".tmp", (string)requestOrCommand);
                 File.Move(file + ".tmp", file + ".cmd");
             }
+        }
+
+        /// <summary>The stand-in answers events of this interface with the data given.</summary>
+        public void Keep(string sdkInterface, DataSetObject data)
+        {
+            var response = new Response { WcfStatus = WcfStatus.Success };
+            response.UserControl1.ControlData = data;
+            Store.Write(Path.Combine(Data, "events", sdkInterface + ".xml"), response);
         }
 
         /// <summary>The stand-in's call log lines starting with the text given.</summary>
@@ -262,6 +273,51 @@ namespace DranonoIntSvcs.Tests
         }
 
         [Fact]
+        public void RequestPushedBeforeTheSignInIsRunWhenPushedAgainAfterIt()
+        {
+            _f.SignIn();
+            int pushed = _f.Calls("push " + Environment.MachineName + " ProcessIntegrationRequest").Length;
+            int answered = _f.Calls("SetIntegrationResponse").Length;
+            _f.Connection.Authenticated = false;
+            try
+            {
+                _f.Drop(CloudFixture.NewRequest(new PartnerSyncEventArgs { SdkInterface = SdkInterfaces.FrameWorkPartnerList, PartnerConfigID = 1 }));
+                CloudFixture.WaitFor(() => _f.Calls("push " + Environment.MachineName + " ProcessIntegrationRequest").Length > pushed, "the push");
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                _f.Connection.Authenticated = true;
+            }
+            Assert.Equal(answered, _f.Calls("SetIntegrationResponse").Length);
+
+            string[] push = _f.Calls("push " + Environment.MachineName + " ProcessIntegrationRequest").Last().Split(' ');
+            _f.Drop("ProcessIntegrationRequest 1 " + push[3] + " " + push[4]);
+            CloudFixture.WaitFor(() => _f.Calls("SetIntegrationResponse " + push[3] + " " + push[4] + " ").Any(), "the response", 20);
+        }
+
+        [Fact]
+        public void FrameworkTransactionsRequestGetsTheListWithItsAsyncSwitch()
+        {
+            _f.SignIn();
+            var companies = new dsoTransactionList();
+            companies.BspCompanys.Add(new droBspCompanys { BspCompanyID = 1, CompanyName = "North", BSPName = "Books", PlugInHeader = "<PlugIn Name=\"Test\" />", FrameworkConfig = "<Parameters />" });
+            _f.Keep("SdkTxnFormatMapper", companies);
+            _f.Keep("EnterpriseFramework", new dsoFrameworkKeys { TotalPages = 1 });
+            new XElement("Transactions", new XElement("Transaction", new XElement("TransactionKey", "INV-1"), new XElement("TransactionType", "Invoice"), new XElement("AccountID", "C100")))
+                .Save(Path.Combine(_f.Root, "accounting", "Transactions.xml"));
+            int before = _f.Calls("SetIntegrationResponse").Length;
+
+            _f.Drop(CloudFixture.NewRequest(new TxnFrameworkEventArgs { SdkInterface = SdkInterfaces.SDK_FRAMEWORKTRANS, BspCompanyID = 1, IsAsyncEvent = true, AsyncEventName = "Import" }));
+
+            CloudFixture.WaitFor(() => _f.Calls("SetIntegrationResponse").Length > before, "the response");
+            string[] answered = _f.Calls("SetIntegrationResponse").Last().Split(' ');
+            Response response = Store.Read<Response>(Path.Combine(_f.Data, "responses", answered[1] + "_" + answered[2] + ".xml"));
+            var list = (dsoFrameworkTransactions)response.UserControl1.ControlData;
+            Assert.Equal(new object[] { "INV-1", true, "Import" }, new object[] { list.Transactions.Rows.Single().TransactionKey, list.DoAsyncImport, list.AsyncEventName });
+        }
+
+        [Fact]
         public void AsyncExportIsPostProcessedOnPostProcessCommand()
         {
             _f.SignIn();
@@ -270,16 +326,10 @@ namespace DranonoIntSvcs.Tests
             companies.BspCompanys.Add(new droBspCompanys { BspCompanyID = 1, CompanyName = "North", BSPName = "Books", FlatFileFormats = 1, ExportFileNetworkPath = exportDir });
             var export = new dsoExportData();
             export.ExportData.Add(new droExportData { FileGuid = "F1", BspCompanyID = 1, MainData = "H;1", ExportFileName = "orders", ExportFileExt = "csv" });
-            void Keep(string sdkInterface, DataSetObject data)
-            {
-                var response = new Response { WcfStatus = WcfStatus.Success };
-                response.UserControl1.ControlData = data;
-                Store.Write(Path.Combine(_f.Data, "events", sdkInterface + ".xml"), response);
-            }
-            Keep("TxnFormatConfiguration", companies);
-            Keep("Export", export);
-            Keep("TxnFormatConfigUpdate", null);
-            Keep("TxnEvents", null);
+            _f.Keep("TxnFormatConfiguration", companies);
+            _f.Keep("Export", export);
+            _f.Keep("TxnFormatConfigUpdate", null);
+            _f.Keep("TxnEvents", null);
             Guid id = RunAsync(new TxnEventArgs { SdkInterface = SdkInterfaces.Export, IsAsyncEvent = true, AsyncEventName = "Export", FolderID = 4, TxnCount = 1 });
             Assert.Contains(_f.Calls("push"), l => l.Contains("PostProcessCommand 1 " + id));
             Assert.Single(_f.Calls("CompleteAsyncEvent 1 " + id + " 1 Completed"));
@@ -291,16 +341,35 @@ namespace DranonoIntSvcs.Tests
         {
             _f.SignIn();
             _f.Drop("PostProcessDelay -1");
+            // An event of a connection the program no longer has: its lookup fails on every poll.
+            var events = (ConcurrentDictionary<Tuple<Guid, int>, EventDetails>)typeof(TcIntegrationService).GetField("_asyncEventStatus", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var lost = new EventDetails { Status = EventStatus.Processing, CustProfileId = 1, RequestID = Guid.NewGuid(), RequestSequenceID = 1, ServiceConnection = "gone" };
+            events[Tuple.Create(lost.RequestID, 1)] = lost;
             try
             {
                 Guid id = RunAsync();
                 Assert.DoesNotContain(_f.Calls("push"), l => l.Contains("PostProcessCommand 1 " + id));
                 Assert.Single(_f.Calls("CompleteAsyncEvent 1 " + id + " 1 Completed"));
+                // The failed lookup handed its claim back, so a later poll tries it again.
+                CloudFixture.WaitFor(() => lost.Status == EventStatus.Processing, "the claim to be handed back", 10);
             }
             finally
             {
+                events.TryRemove(Tuple.Create(lost.RequestID, 1), out lost);
                 _f.Drop("PostProcessDelay 200");
             }
+        }
+
+        [Fact]
+        public void SignalRErrorBeforeATransportIsNegotiatedIsLogged()
+        {
+            var hub = new HubConnection("http://127.0.0.1:1/");
+            var connection = new SignalRConnection(hub, hub.CreateHubProxy("IntegrationServiceHub"), "id", new Uri("http://127.0.0.1:1/DorveRixServices.svc"));
+            Assert.Null(hub.Transport);
+            typeof(TcIntegrationService).GetMethod("SignalRError", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new TcIntegrationService(), new object[] { connection, new Exception("negotiation failed") });
+            typeof(TcIntegrationBaseService).GetMethod("SignalRError", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new TcIntegrationJsonService(), new object[] { hub, "id", new Exception("negotiation failed") });
         }
 
         /// <summary>Queues an async send (or the event given); returns its id once the event is complete in the stand-in.</summary>

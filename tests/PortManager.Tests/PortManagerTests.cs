@@ -222,6 +222,22 @@ namespace PortManager.Tests
         }
 
         [Fact]
+        public void A_saved_user_with_an_empty_port_is_deleted_and_the_others_saved()
+        {
+            File.WriteAllText(Path.Combine(_dir, PORT_FILE),
+                "<UserInformation><User UserName=\"root\" Port=\"50000\" IsSchedulerUser=\"False\" StartOnLogin=\"True\" />" +
+                "<User UserName=\"daemon\" Port=\"\" IsSchedulerUser=\"False\" StartOnLogin=\"True\" /></UserInformation>");
+            Run(() =>
+            {
+                _grid.CurrentCell = _grid.Rows[1].Cells["Port"];
+                Click("miDelete_Click");
+                Click("miSave_Click");
+                Assert.Equal(new[] { "root:50000:False:True" }, SavedUsers());
+                Assert.False(MenuEnabled("miSave"));
+            });
+        }
+
+        [Fact]
         public void The_last_row_deleted_leaves_the_file()
         {
             Run(() =>

@@ -89,7 +89,7 @@ namespace LanleTix.IntegrationMgr
                 case Dynamics365Version.DKUS:
                     // The folder name must match the installed add-on folder exactly, because
                     // backups and copies build paths from it.
-                    sRet = String.Format("Dynamics365BC {0}", "DK and UK");
+                    sRet = String.Format("Dynamics365BC {0}", "DK and US");
                     break;
 
             }
